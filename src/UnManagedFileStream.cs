@@ -25,7 +25,7 @@ namespace FTPManager
                 // Opens read-only with other writers denied, so the size and contents cannot
                 // change while the stream is held; failures are swallowed and leave the stream
                 // null.
-                SHCreateStreamOnFile(_sFilePath, STGM_SHARE_DENY_WRITE, ref stream);
+                SHCreateStreamOnFile(_sFilePath, STGM_SHARE_DENY_WRITE, out stream);
             }
             catch (Exception)
             {
@@ -37,7 +37,7 @@ namespace FTPManager
         }
         //call SHCreateStreamOnFileW to query the file stream object
         [DllImport("shlwapi.dll", EntryPoint = "SHCreateStreamOnFileW", ExactSpelling = true, CharSet = CharSet.Unicode, PreserveSig = false)]
-        static extern void SHCreateStreamOnFile(string fileName, uint mode, ref IStream stream);
+        static extern void SHCreateStreamOnFile(string fileName, uint mode, out IStream stream);
 
         /// <summary>
         /// Returns 0 until oCreateFileStream has succeeded, so an unopened file and an empty file

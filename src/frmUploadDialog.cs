@@ -542,6 +542,10 @@ namespace FTPManager
         }
         private void frmUploadDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Under Mono, Application.Exit below raises FormClosing again; that second call
+            // returns here.
+            if (e.CloseReason == CloseReason.ApplicationExitCall)
+                return;
             if (this.oUploadFTP != null)
             {
                 oUploadFTP.CancelAction();

@@ -314,7 +314,7 @@ namespace FTPManager.FTPHandler
                         // makes Add throw, and the outer catch turns that into -99. With dir
                         // "backup" and destination "a\b.zip", the remote path is "backup/a/b.zip".
                         DicFilesTobeUploaded.Add(sSource, sInitialDir != string.Empty ? (sInitialDir + "/" + sNormalizeRemotePath(sDestination)) : (sNormalizeRemotePath(sDestination)));
-                        DicFilesTobeUploadedTypes.Add(sSource, sType == "file" ? BackupItemType.File : BackupItemType.Directory);
+                        DicFilesTobeUploadedTypes.Add(sSource, sType == "file" ? BackupItemType.File : BackupItemType.Folder);
                     }
                     catch (Exception)
                     {
@@ -465,8 +465,11 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = errorOccurredHandler(1, IOEx.Message, FilePath);
-                        if (Response == (int)1)///retry
+                        if (Response == (int)1)///ignore: the file is reported skipped
+                        {
+                            actionCompleteHandler(FilePath, 0, 0, -99, IOEx.Message);
                             bRetryAction = true;
+                        }
                         else if (Response == (int)2)///cancel
                         {
                             // Cancel stops the worker here. bAortedByUser makes RunWorkerCompleted
@@ -491,8 +494,11 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = errorOccurredHandler(1, WebEx.Message, FilePath);
-                        if (Response == (int)1)///retry
+                        if (Response == (int)1)///ignore: the file is reported skipped
+                        {
+                            actionCompleteHandler(FilePath, 0, 0, -99, WebEx.Message);
                             bRetryAction = true;
+                        }
                         else if (Response == (int)2)///cancel
                         {
                             UploadbackgroundWorker.CancelAsync();
@@ -514,8 +520,11 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = errorOccurredHandler(1, SocketEx.Message, FilePath);
-                        if (Response == (int)1)///retry
+                        if (Response == (int)1)///ignore: the file is reported skipped
+                        {
+                            actionCompleteHandler(FilePath, 0, 0, -99, SocketEx.Message);
                             bRetryAction = true;
+                        }
                         else if (Response == (int)2)///cancel
                         {
                             UploadbackgroundWorker.CancelAsync();
@@ -537,8 +546,11 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = errorOccurredHandler(1, FTPEx.Message, FilePath);
-                        if (Response == (int)1)///retry
+                        if (Response == (int)1)///ignore: the file is reported skipped
+                        {
+                            actionCompleteHandler(FilePath, 0, 0, -99, FTPEx.Message);
                             bRetryAction = true;
+                        }
                         else if (Response == (int)2)///cancel
                         {
                             UploadbackgroundWorker.CancelAsync();

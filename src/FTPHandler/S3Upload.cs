@@ -259,7 +259,7 @@ namespace FTPManager.FTPHandler
             bool bRetryed = false;
 
             // Each item first reports 0 %. The ErrorOccuredEvent reply decides the next step: 1
-            // skips the item, 2 cancels and stops all remaining items, and 3 waits 2 s and calls
+            // skips the item and reports it as a -99 completion, 2 cancels and stops all remaining items, and 3 waits 2 s and calls
             // Resume instead of Start. Any other value repeats the same call immediately.
             foreach (string sFilePath in DicFilesTobeUploaded.Keys)
             {
@@ -300,6 +300,7 @@ namespace FTPManager.FTPHandler
                         int nStatus = this.ErrorOccuredEvent(1, ex.Message, sFilePath);
                         if (nStatus == 1)
                         {
+                            this.ActionCompleteEvent(sFilePath, 0, 0, -99, ex.Message);
                             bStatus = true;
                             continue;
                         }
@@ -324,6 +325,7 @@ namespace FTPManager.FTPHandler
                         int nStatus = this.ErrorOccuredEvent(1, exWeb.Message, sFilePath);
                         if (nStatus == 1)
                         {
+                            this.ActionCompleteEvent(sFilePath, 0, 0, -99, exWeb.Message);
                             bStatus = true;
                             continue;
                         }
@@ -348,6 +350,7 @@ namespace FTPManager.FTPHandler
                         int nStatus = this.ErrorOccuredEvent(1, exSoc.Message, sFilePath);
                         if (nStatus == 1)
                         {
+                            this.ActionCompleteEvent(sFilePath, 0, 0, -99, exSoc.Message);
                             bStatus = true;
                             continue;
                         }

@@ -1,4 +1,4 @@
-namespace FTPManager {
+namespace StringsResourceFile {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -9,14 +9,14 @@ namespace FTPManager {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class StringsResourceFile_ {
+    internal class StringsResourceFile {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal StringsResourceFile_() {
+        internal StringsResourceFile() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace FTPManager {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FTPManager.StringsResourceFile_", typeof(StringsResourceFile_).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FTPManager.StringsResourceFile", typeof(StringsResourceFile).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
