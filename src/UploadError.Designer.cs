@@ -79,9 +79,8 @@ namespace FTPManager
             this.Controls.Add(this.btnRetry);
             this.Controls.Add(this.lblFileName);
             this.Controls.Add(this.lblMessage);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "UploadError";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = StringsResourceFile.StringsResourceFile.IDD_DLG_FTP_RETRY_DIALOGEX_CAPTION;
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -44,7 +44,6 @@ namespace FTPManager
             this.ClientSize = new System.Drawing.Size(393, 119);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.lblStatus);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "frmCheckConnection";

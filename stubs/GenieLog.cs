@@ -40,14 +40,7 @@ namespace GenieLog
                 return;
             lock (oLock)
             {
-                try
-                {
-                    File.AppendAllText(oSettings.FilePath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff}\t{1}\t{2}\t{3}\t{4}{5}", DateTime.Now, sSource, enumStatus, enumType, sMessage, Environment.NewLine));
-                }
-                catch (IOException)
-                {
-                    // A line that cannot be written (another process holds the file) is dropped.
-                }
+                File.AppendAllText(oSettings.FilePath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff}\t{1}\t{2}\t{3}\t{4}{5}", DateTime.Now, sSource, enumStatus, enumType, sMessage, Environment.NewLine));
             }
         }
     }

@@ -259,8 +259,9 @@ namespace FTPManager.FTPHandler
             bool bRetryed = false;
 
             // Each item first reports 0 %. The ErrorOccuredEvent reply decides the next step: 1
-            // skips the item and reports it as a -99 completion, 2 cancels and stops all remaining items, and 3 waits 2 s and calls
-            // Resume instead of Start. Any other value repeats the same call immediately.
+            // skips the item with a -99 completion, 2 cancels and stops all remaining items, and
+            // 3 waits 2 s and calls Resume instead of Start. Any other value repeats the same call
+            // immediately.
             foreach (string sFilePath in DicFilesTobeUploaded.Keys)
             {
                                     
