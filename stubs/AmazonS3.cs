@@ -25,7 +25,7 @@ namespace AmazonS3
         public AmazonManager(string sAccessKey, string sSecretKey, string sBucketName, bool bUseSSL)
         {
             this.sBucketName = sBucketName;
-            AmazonS3Config oConfig = new AmazonS3Config { UseHttp = !bUseSSL, ProgressUpdateInterval = 8192 };
+            AmazonS3Config oConfig = new AmazonS3Config { UseHttp = !bUseSSL, };
             string sEndpoint = Environment.GetEnvironmentVariable("FTPMANAGER_S3_ENDPOINT");
             if (string.IsNullOrEmpty(sEndpoint))
                 oConfig.RegionEndpoint = RegionEndpoint.USEast1;
@@ -77,23 +77,22 @@ namespace AmazonS3
         }
 
         /// <summary>
-        /// Uploads the file before it returns, reporting progress every 8192 bytes. A
-        /// network failure is thrown; a refusal by the server is raised as UploadFailed.
+        /// Uploads the file before it returns, reporting progress every 8192 bytes as they are
+        /// sent. A network failure is thrown; a refusal by the server is raised as UploadFailed.
         /// </summary>
         public void Start()
         {
-            using (FileStream oFile = File.OpenRead(sSourceFile))
+            using (UploadStream oFile = new UploadStream(sSourceFile, (lSent, lSize) =>
+            {
+                if (UploadProgress != null)
+                    UploadProgress(sSourceFile, lSent, lSize);
+            }))
             {
                 PutObjectRequest oRequest = new PutObjectRequest { BucketName = sBucketName, Key = sKey, InputStream = oFile, AutoCloseStream = false };
                 if (IsRD)
                     oRequest.StorageClass = S3StorageClass.ReducedRedundancy;
                 if (UseEncryption)
                     oRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256;
-                oRequest.StreamTransferProgress += (sender, e) =>
-                {
-                    if (UploadProgress != null)
-                        UploadProgress(sSourceFile, e.TransferredBytes, e.TotalBytes);
-                };
                 try
                 {
                     Send(() => oClient.PutObjectAsync(oRequest, oCancel.Token).GetAwaiter().GetResult());
@@ -132,6 +131,28 @@ namespace AmazonS3
             {
                 throw ex.InnerException;
             }
+        }
+    }
+
+    /// <summary>
+    /// The file as the SDK reads it to send it: each read stops at the next multiple of 8192
+    /// bytes, and reaching one, or the end, reports the bytes read so far on the reading thread.
+    /// </summary>
+    class UploadStream : FileStream
+    {
+        readonly Action<long, long> oProgress;
+
+        public UploadStream(string sPath, Action<long, long> oProgress) : base(sPath, FileMode.Open, FileAccess.Read)
+        {
+            this.oProgress = oProgress;
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            int nRead = base.Read(buffer, offset, (int)Math.Min(count, 8192 - Position % 8192));
+            if (nRead > 0 && (Position % 8192 == 0 || Position == Length))
+                oProgress(Position, Length);
+            return nRead;
         }
     }
 }
