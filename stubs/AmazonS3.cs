@@ -25,7 +25,7 @@ namespace AmazonS3
         public AmazonManager(string sAccessKey, string sSecretKey, string sBucketName, bool bUseSSL)
         {
             this.sBucketName = sBucketName;
-            AmazonS3Config oConfig = new AmazonS3Config { UseHttp = !bUseSSL, };
+            AmazonS3Config oConfig = new AmazonS3Config { UseHttp = !bUseSSL };
             string sEndpoint = Environment.GetEnvironmentVariable("FTPMANAGER_S3_ENDPOINT");
             if (string.IsNullOrEmpty(sEndpoint))
                 oConfig.RegionEndpoint = RegionEndpoint.USEast1;
