@@ -40,8 +40,18 @@ namespace FTPManager
         static extern void SHCreateStreamOnFile(string fileName, uint mode, out IStream stream);
 
         /// <summary>
-        /// Returns 0 until oCreateFileStream has succeeded, so an unopened file and an empty file
-        /// look the same.
+        /// Releases the stream, so the file is no longer held open.
+        /// </summary>
+        public void vCloseFileStream()
+        {
+            if (stream != null)
+                Marshal.ReleaseComObject(stream);
+            stream = null;
+        }
+
+        /// <summary>
+        /// Returns 0 unless a stream from oCreateFileStream is open, so an unopened file and an
+        /// empty file look the same.
         /// </summary>
         public long lGetFileSize()
         {

@@ -149,10 +149,11 @@ namespace FTPManager
 
                         // Called directly on this worker thread. The handler shows UploadError
                         // through Invoke, so this blocks until the user answers. The answers map
-                        // as Abort=2, Ignore=1, Retry=3, and 0 for anything else.
+                        // as Abort=2, Ignore=1, Retry=3, and 0 for anything else. Any answer but
+                        // Retry, such as closing the dialog, ends the run like Abort.
                         int nErrorResponse = this.oUploadFTP_ErrorOccuredEvent(1, sConnectionErrroMessage, "Connection Error");
 
-                        if (nErrorResponse == 2)
+                        if (nErrorResponse != 3)
                         {
                             this.vGenerateOutputXMLFile(3, null);
                             bFormClosedbyCode = true;
@@ -162,19 +163,12 @@ namespace FTPManager
                             }));
                             return;
                         }
-                        else if (nErrorResponse == 3)
-                        {
-                            // Retry waits 2 seconds and then calls bConnect again. There is no
-                            // retry limit; the loop only stops on success, Abort or another
-                            // answer.
-                            Thread.Sleep(2000);
-                            continue;
-                        }
                         else
                         {
-                            // Any answer other than Abort or Retry leaves the loop, and the
-                            // transfer below still starts.
-                            break;
+                            // Retry waits 2 seconds and then calls bConnect again. There is no
+                            // retry limit; the loop only stops on success or another answer.
+                            Thread.Sleep(2000);
+                            continue;
                         }
 
                     }
@@ -252,7 +246,7 @@ namespace FTPManager
 
                         int nErrorResponse = this.oUploadFTP_ErrorOccuredEvent(1, sConnectionErrroMessage, "Connection Error");
 
-                        if (nErrorResponse == 2)
+                        if (nErrorResponse != 3)
                         {
                             this.vGenerateOutputXMLFile(3, null);
                             bFormClosedbyCode = true;
@@ -262,14 +256,10 @@ namespace FTPManager
                             }));
                             return;
                         }
-                        else if (nErrorResponse == 3)
+                        else
                         {
                             Thread.Sleep(2000);
                             continue;
-                        }
-                        else
-                        {
-                            break;
                         }
 
                     }
@@ -346,10 +336,12 @@ namespace FTPManager
                 this.Invoke(new MethodInvoker(() =>
                 {
                     formUploadError.ShowDialog();
+                    formUploadError.Dispose();
                 }));
 
-                // ShowDialog is modal, so DialogResult is final once Invoke returns. Any result
-                // other than Abort, Ignore or Retry falls through and returns 0.
+                // ShowDialog is modal, so DialogResult is final once Invoke returns, and it stays
+                // readable after Dispose. Any result other than Abort, Ignore or Retry falls
+                // through and returns 0.
                 if (formUploadError.DialogResult == DialogResult.Abort)
                 {
                     return 2;

@@ -28,6 +28,26 @@ namespace FTPManager.Tests
         }
 
         [Fact]
+        public void ClosingTheConnectionErrorDialogWritesResult3()
+        {
+            string sFile = oServers.NewFile("one.bin", 1000);
+            string sFtpSettings = oServers.Settings(oServers.FtpElements("closed", Servers.FreePort()), new[] { "file", sFile, "one.bin" });
+            Assert.Equal("3", oServers.RunFTPManager(sFtpSettings, "-tu -u " + Servers.User + " -p " + Servers.Password, "Retry").SelectSingleNode("/root/result").InnerText);
+
+            string sS3Endpoint = Environment.GetEnvironmentVariable("FTPMANAGER_S3_ENDPOINT");
+            Environment.SetEnvironmentVariable("FTPMANAGER_S3_ENDPOINT", "127.0.0.1:" + Servers.FreePort());
+            try
+            {
+                string sS3Settings = oServers.Settings("<BucketName>closed</BucketName><SSL>0</SSL>", new[] { "file", sFile, "one.bin" });
+                Assert.Equal("3", oServers.RunFTPManager(sS3Settings, "-s3 -u KEY -p SECRET", "Retry").SelectSingleNode("/root/result").InnerText);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FTPMANAGER_S3_ENDPOINT", sS3Endpoint);
+            }
+        }
+
+        [Fact]
         public void FtpUploadStoresEachFileUnderDirMakingMissingFolders()
         {
             string sOne = oServers.NewFile("one.bin", 150000);

@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using FTPManager.FTPHandler;
 using Xunit;
@@ -44,6 +49,9 @@ namespace FTPManager.Tests
             string[] item = { "file", oServers.NewFile("a.bin", 10), "a.bin" };
             string sHostName;
             Assert.Equal(2, new FTPUpload().nParseSetings(oServers.Settings(oServers.FtpElements("d"), item, new[] { "folder", oServers.Work, "f" }), Servers.User, Servers.Password, out sHostName));
+            Assert.Equal(1, new S3Upload().nParseSetings(oServers.Settings("<BucketName>b</BucketName>", item), "KEY", "SECRET", out sHostName));
+            // Sizing the files leaves none of them open.
+            Assert.False(IsOpenInThisProcess(item[1]));
             Assert.Equal(-99, new FTPUpload().nParseSetings(oServers.Settings("<server>127.0.0.1</server><port>21</port>", item), Servers.User, Servers.Password, out sHostName));
             Assert.Equal(-99, new FTPUpload().nParseSetings(oServers.Settings(oServers.FtpElements("d"), item, item), Servers.User, Servers.Password, out sHostName));
             Assert.Equal(-99, new S3Upload().nParseSetings(oServers.Settings("<BucketName>b</BucketName>", item, item), "KEY", "SECRET", out sHostName));
@@ -63,6 +71,28 @@ namespace FTPManager.Tests
             oNoServer.nParseSetings(oServers.Settings(oServers.FtpElements("d", Servers.FreePort())), Servers.User, Servers.Password, out sHostName);
             Assert.False(oNoServer.bConnect(Servers.User, Servers.Password, out sError, out bIsConnectionError));
             Assert.True(bIsConnectionError);
+
+            // A server that takes the connection and never answers fails after connectiontimeout
+            // (30000 ms).
+            TcpListener oSilent = new TcpListener(IPAddress.Loopback, 0);
+            oSilent.Start();
+            try
+            {
+                FTPUpload oSilentServer = new FTPUpload();
+                oSilentServer.nParseSetings(oServers.Settings(oServers.FtpElements("d", ((IPEndPoint)oSilent.LocalEndpoint).Port)), Servers.User, Servers.Password, out sHostName);
+                Task<bool> oConnect = Task.Run(() =>
+                {
+                    string sSilentError;
+                    bool bIsSilentConnectionError;
+                    return !oSilentServer.bConnect(Servers.User, Servers.Password, out sSilentError, out bIsSilentConnectionError) && bIsSilentConnectionError;
+                });
+                Assert.True(oConnect.Wait(90000), "the connection did not time out");
+                Assert.True(oConnect.Result);
+            }
+            finally
+            {
+                oSilent.Stop();
+            }
         }
 
         [Fact]
@@ -73,10 +103,46 @@ namespace FTPManager.Tests
             foreach (OnlineBackupManagerBase oUpload in new OnlineBackupManagerBase[] { new FTPUpload(), new S3Upload() })
             {
                 string sSettings = oUpload is FTPUpload ? oServers.Settings(oServers.FtpElements("ignore"), items) : oServers.Settings("<BucketName>ignore</BucketName>", items);
-                Dictionary<string, int> dicCodes = Upload(oUpload, sSettings);
+                Dictionary<string, int> dicCodes = Upload(oUpload, sSettings, (nCode, sMessage, sFile) => 1);
                 Assert.Equal(-99, dicCodes[items[0][1]]);
                 Assert.Equal(0, dicCodes[items[1][1]]);
             }
+
+            // A refusal other than 550 (a missing folder) is an error of that file too.
+            string sFull = oServers.NewFile("full.bin", 1000);
+            Assert.Equal(-99, Upload(new FTPUpload(), oServers.Settings(oServers.FtpElements("ignore", oServers.RefusingFtpPort, false), new[] { "file", sFull, "full.bin" }), (nCode, sMessage, sFile) => 1)[sFull]);
+        }
+
+        [Fact]
+        public void RetryingAFailedFileReconnectsAsSetAndUploadsIt()
+        {
+            // The server takes only active data connections, as passive=false asks.
+            string sLater = Path.Combine(oServers.Work, Guid.NewGuid().ToString("N") + ".bin");
+            string sSettings = oServers.Settings(oServers.FtpElements("retry", oServers.RefusingFtpPort, false), new[] { "file", sLater, "later.bin" });
+            int nErrors = 0;
+            Dictionary<string, int> dicCodes = Upload(new FTPUpload(), sSettings, (nCode, sMessage, sFile) =>
+            {
+                // The file is missing at the first try; Retry (3) tries it again, anything later
+                // is ignored (1).
+                File.WriteAllText(sLater, "later");
+                return ++nErrors == 1 ? 3 : 1;
+            });
+            Assert.Equal(0, dicCodes[sLater]);
+            Assert.Equal("later", File.ReadAllText(Path.Combine(oServers.RefusingFtpRoot, "retry", "later.bin")));
+        }
+
+        [Fact]
+        public void CancellingStopsTheFilesThatRemain()
+        {
+            oServers.MakeBucket("cancel");
+            string[][] items = { new[] { "file", oServers.NewFile("a.bin", 100000), "a.bin" }, new[] { "file", oServers.NewFile("b.bin", 1000), "b.bin" } };
+            foreach (OnlineBackupManagerBase oUpload in new OnlineBackupManagerBase[] { new FTPUpload(), new S3Upload() })
+            {
+                string sSettings = oUpload is FTPUpload ? oServers.Settings(oServers.FtpElements("cancel"), items) : oServers.Settings("<BucketName>cancel</BucketName>", items);
+                Dictionary<string, int> dicCodes = Upload(oUpload, sSettings, (nCode, sMessage, sFile) => 1, (sLocal, sRemote, nFile, nTotal, sTime, sRate) => oUpload.CancelAction(), 5000);
+                Assert.False(dicCodes.ContainsKey(items[1][1]), oUpload.GetType().Name + " uploaded a file after the cancel");
+            }
+            Assert.False(File.Exists(Path.Combine(oServers.FtpRoot, "cancel", "b.bin")));
         }
 
         [Fact]
@@ -101,11 +167,26 @@ namespace FTPManager.Tests
             }
         }
 
+        [DllImport("libc", SetLastError = true)]
+        static extern int readlink(string sPath, byte[] buffer, int nSize);
+
+        static bool IsOpenInThisProcess(string sPath)
+        {
+            foreach (string sDescriptor in Directory.GetFiles("/proc/self/fd"))
+            {
+                byte[] buffer = new byte[4096];
+                int nLength = readlink(sDescriptor, buffer, buffer.Length);
+                if (nLength > 0 && Encoding.UTF8.GetString(buffer, 0, nLength) == sPath)
+                    return true;
+            }
+            return false;
+        }
+
         /// <summary>
-        /// Parses, connects and uploads as the upload dialog does, answering Ignore to every error,
-        /// and returns each item's completion code.
+        /// Parses, connects and uploads as the upload dialog does, giving each error oAnswer's
+        /// reply, and returns each item's completion code once all have come or nWait ms passed.
         /// </summary>
-        Dictionary<string, int> Upload(OnlineBackupManagerBase oUpload, string sSettings)
+        Dictionary<string, int> Upload(OnlineBackupManagerBase oUpload, string sSettings, OnlineBackupManagerBase.ErrorOcurred oAnswer, OnlineBackupManagerBase.ActionProgress oProgress = null, int nWait = 60000)
         {
             string sHostName, sError;
             bool bIsConnectionError;
@@ -113,8 +194,8 @@ namespace FTPManager.Tests
             Assert.True(oUpload.bConnect(oUpload is FTPUpload ? Servers.User : "KEY", oUpload is FTPUpload ? Servers.Password : "SECRET", out sError, out bIsConnectionError), sError);
             Dictionary<string, int> dicCodes = new Dictionary<string, int>();
             ManualResetEvent oDone = new ManualResetEvent(false);
-            oUpload.ActionProgressEvent += (sLocal, sRemote, nFile, nTotal, sTime, sRate) => { };
-            oUpload.ErrorOccuredEvent += (nCode, sMessage, sFile) => 1;
+            oUpload.ActionProgressEvent += oProgress ?? ((sLocal, sRemote, nFile, nTotal, sTime, sRate) => { });
+            oUpload.ErrorOccuredEvent += oAnswer;
             oUpload.ActionCompleteEvent += (sFile, lSent, lSize, nCode, sMessage) =>
             {
                 dicCodes[sFile] = nCode;
@@ -122,7 +203,7 @@ namespace FTPManager.Tests
                     oDone.Set();
             };
             oUpload.DoAction();
-            Assert.True(oDone.WaitOne(120000), "the upload did not end");
+            oDone.WaitOne(nWait);
             return dicCodes;
         }
     }

@@ -18,8 +18,10 @@ namespace FTPManager.Tests
     }
 
     /// <summary>
-    /// Starts a local FTP server (Debian's pyftpdlib) and a local S3 server (moto) for the run,
-    /// and holds the helpers that the tests share.
+    /// Starts for the run a local FTP server (Debian's pyftpdlib), one that refuses passive mode
+    /// and full files (RefusingFtpServer.py), a local S3 server (moto) and a window manager
+    /// (openbox, so that a window can be closed as a user closes it), and holds the helpers that
+    /// the tests share.
     /// </summary>
     public class Servers : IDisposable
     {
@@ -28,19 +30,27 @@ namespace FTPManager.Tests
         public readonly string Work = Path.Combine(Path.GetTempPath(), "ftpmanager-tests-" + Guid.NewGuid().ToString("N"));
         public readonly string FtpRoot;
         public readonly int FtpPort = FreePort();
+        public readonly string RefusingFtpRoot;
+        public readonly int RefusingFtpPort = FreePort();
         public readonly int S3Port = FreePort();
         public string S3Endpoint { get { return "127.0.0.1:" + S3Port; } }
         readonly Process oFtp;
         readonly Process oS3;
+        readonly Process oRefusingFtp;
+        readonly Process oWindowManager;
 
         public Servers()
         {
             FtpRoot = Path.Combine(Work, "ftproot");
+            RefusingFtpRoot = Path.Combine(Work, "refusingftproot");
+            Directory.CreateDirectory(RefusingFtpRoot);
             Environment.SetEnvironmentVariable("FTPMANAGER_S3_ENDPOINT", S3Endpoint);
             Directory.CreateDirectory(FtpRoot);
             Program.ologger = new Logger("FTPManager.Tests", new LogSettings(true, LogActionType.File, Path.Combine(Work, "ErrorLog.txt"), true, true, true));
             oFtp = Start("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + FtpPort + " -u " + User + " -P " + Password + " -d " + FtpRoot + " -w", FtpPort);
             oS3 = Start("moto_server", "-H 127.0.0.1 -p " + S3Port, S3Port);
+            oRefusingFtp = Start("/usr/bin/python3", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RefusingFtpServer.py") + "\" " + User + " " + Password + " " + RefusingFtpRoot + " " + RefusingFtpPort, RefusingFtpPort);
+            oWindowManager = Process.Start(new ProcessStartInfo("openbox") { UseShellExecute = false, RedirectStandardError = true });
         }
 
         static Process Start(string sFile, string sArgs, int nPort)
@@ -108,19 +118,30 @@ namespace FTPManager.Tests
             return sPath;
         }
 
-        public string FtpElements(string sDir, int nPort = 0)
+        public string FtpElements(string sDir, int nPort = 0, bool bPassive = true)
         {
-            return "<server>127.0.0.1</server><protocoltype>1</protocoltype><port>" + (nPort == 0 ? FtpPort : nPort) + "</port><dir>" + sDir + "</dir><passive>true</passive><preconfig>false</preconfig><connectiontimeout>30000</connectiontimeout>";
+            return "<server>127.0.0.1</server><protocoltype>1</protocoltype><port>" + (nPort == 0 ? FtpPort : nPort) + "</port><dir>" + sDir + "</dir><passive>" + (bPassive ? "true" : "false") + "</passive><preconfig>false</preconfig><connectiontimeout>30000</connectiontimeout>";
         }
 
         /// <summary>
-        /// Runs the built FTPManager.exe under Mono and returns its .output document.
+        /// Runs the built FTPManager.exe under Mono and returns its .output document. With
+        /// sCloseWindow, the first window whose title holds it is closed through the window
+        /// manager once it shows.
         /// </summary>
-        public XmlDocument RunFTPManager(string sSettingsPath, string sArgs)
+        public XmlDocument RunFTPManager(string sSettingsPath, string sArgs, string sCloseWindow = null)
         {
             string sExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FTPManager.exe");
             using (Process oProcess = Process.Start(new ProcessStartInfo("mono", "\"" + sExe + "\" " + sArgs + " -a \"" + sSettingsPath + "\"") { UseShellExecute = false }))
             {
+                for (DateTime dtEnd = DateTime.Now.AddSeconds(100); sCloseWindow != null && DateTime.Now < dtEnd; Thread.Sleep(500))
+                {
+                    using (Process oClose = Process.Start(new ProcessStartInfo("wmctrl", "-c " + sCloseWindow) { UseShellExecute = false }))
+                    {
+                        oClose.WaitForExit();
+                        if (oClose.ExitCode == 0)
+                            break;
+                    }
+                }
                 if (!oProcess.WaitForExit(120000))
                 {
                     oProcess.Kill();
@@ -134,7 +155,7 @@ namespace FTPManager.Tests
 
         public void Dispose()
         {
-            foreach (Process oProcess in new[] { oFtp, oS3 })
+            foreach (Process oProcess in new[] { oFtp, oS3, oRefusingFtp, oWindowManager })
             {
                 if (oProcess != null && !oProcess.HasExited)
                     oProcess.Kill();

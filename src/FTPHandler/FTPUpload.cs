@@ -333,6 +333,7 @@ namespace FTPManager.FTPHandler
                     {
                         Program.ologger.LogToFile("FTPUpload --- nParseSetings (as recived form GBM) Adding ... Source : " + FilePath + " FileSize : " + streamer.lGetFileSize(), LogActionStatus.Failure, LogActionType.Completed);
                         lTotalSizes += streamer.lGetFileSize();
+                        streamer.vCloseFileStream();
                     }
                 }
 
@@ -345,7 +346,7 @@ namespace FTPManager.FTPHandler
             }
 
             oFTPClient.dataConnectionMode = bPassive ? FTPS.Client.EDataConnectionMode.Passive : FTPS.Client.EDataConnectionMode.Active;
-            oFTPClient.timeout = nConnectionTimeOut * 1000;
+            oFTPClient.timeout = nConnectionTimeOut;
             sHostName = this.sHostName;
             return DicFilesTobeUploaded.Count;
         }
@@ -371,6 +372,9 @@ namespace FTPManager.FTPHandler
 
             foreach (string FilePath in DicFilesTobeUploaded.Keys)
             {
+                // After CancelAction no further file is started.
+                if (UploadbackgroundWorker.CancellationPending)
+                    return;
                 // Handlers are invoked without a null check, so ActionProgressEvent,
                 // ActionCompleteEvent and ErrorOccuredEvent must be subscribed before DoAction.
                 actionProgressHandler(FilePath, DicFilesTobeUploaded[FilePath], 0, nTotalProgress, "0","0");
@@ -380,10 +384,13 @@ namespace FTPManager.FTPHandler
                     try
                     {
                         // After a network error the old client has been disposed, so a new one is
-                        // built and connected with the stored credentials.
+                        // built with the data connection mode and timeout from the settings and
+                        // connected with the stored credentials.
                         if (bReConnect)
                         {
                             oFTPClient = new FTPS.Client.FTPSClient();
+                            oFTPClient.dataConnectionMode = bPassive ? FTPS.Client.EDataConnectionMode.Passive : FTPS.Client.EDataConnectionMode.Active;
+                            oFTPClient.timeout = nConnectionTimeOut;
                             FTPS.Client.ESSLSupportMode sslMode = FTPS.Client.ESSLSupportMode.Default;
                             if (nProtocolType == 1)
                                 sslMode = FTPS.Client.ESSLSupportMode.ClearText;
@@ -422,7 +429,8 @@ namespace FTPManager.FTPHandler
                             catch (FTPS.Common.FTPCommandException fEx)
                             {
                                 // A 550 reply is treated as a missing remote folder. Each level is
-                                // then created in turn, and the upload is tried once more.
+                                // then created in turn, and the upload is tried once more. Any
+                                // other refusal goes on to the error handling below.
                                 if (fEx.ErrorCode == 550)
                                 {
                                     foreach (string sPath in pathDirs)
@@ -445,6 +453,8 @@ namespace FTPManager.FTPHandler
 
                                     oFTPClient.PutFile(FilePath, sNormalizeRemotePath(DicFilesTobeUploaded[FilePath]), TransferCallback, bIsResume);
                                 }
+                                else
+                                    throw;
 
                             }
                         }
@@ -577,7 +587,7 @@ namespace FTPManager.FTPHandler
                 }
 
             }
-            oFTPClient.CloseDataConnection();
+            oFTPClient.Dispose();
         }
 
         void backgroundBurnWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -675,6 +685,8 @@ namespace FTPManager.FTPHandler
                                 vThrootle((int)(nspd * 1024))    ;
                         }
                         UploadbackgroundWorker.ReportProgress(nTotalProgress, oProgressInfo);
+                        // CancelAction stops the file that is being sent.
+                        cancel = UploadbackgroundWorker.CancellationPending;
                         break;
                     }
             }
@@ -749,7 +761,8 @@ namespace FTPManager.FTPHandler
 
         public override void CancelAction()
         {
-
+            if (UploadbackgroundWorker != null)
+                UploadbackgroundWorker.CancelAsync();
         }
 
         public override void PauseAction()

@@ -214,6 +214,7 @@ namespace FTPManager.FTPHandler
                     unFileStream.oCreateFileStream();
                     // This total is the denominator for overall progress and time left.
                     lTotalSizes += unFileStream.lGetFileSize();
+                    unFileStream.vCloseFileStream();
                 }
 
                 
@@ -264,7 +265,9 @@ namespace FTPManager.FTPHandler
             // immediately.
             foreach (string sFilePath in DicFilesTobeUploaded.Keys)
             {
-                                    
+                // After CancelAction no further item is started.
+                if (UploadbackgroundWorker.CancellationPending)
+                    return;
                 this.ActionProgressEvent(sFilePath, DicFilesTobeUploaded[sFilePath], 0, nTotalProgress, "0", "0");
 
                 oFileUploader = oAmazonManager.GetAmazonUploader(sFilePath, DicFilesTobeUploaded[sFilePath]);
@@ -561,10 +564,13 @@ namespace FTPManager.FTPHandler
         #endregion
 
         /// <summary>
-        /// Cancels only the current uploader, and does nothing before the first item starts.
+        /// Cancels the current uploader and the items that remain. Before DoAction it does
+        /// nothing.
         /// </summary>
         public override void CancelAction()
         {
+            if (UploadbackgroundWorker != null)
+                UploadbackgroundWorker.CancelAsync();
             if (oFileUploader != null)
                 oFileUploader.Cancel();
             return;
