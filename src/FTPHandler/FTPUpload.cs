@@ -23,127 +23,10 @@ namespace FTPManager.FTPHandler
         Dictionary<string, string> DicFilesTobeUploaded = new Dictionary<string, string>();
         Dictionary<string, BackupItemType> DicFilesTobeUploadedTypes = new Dictionary<string, BackupItemType>();
 
-        private ActionComplete actionCompleteHandler;
-        public override event ActionComplete ActionCompleteEvent
-        {
-            add
-            {
-                // Lock-free subscribe: the combined delegate is stored only if the field still
-                // holds the value it was built from. Otherwise the loop rebuilds it from the newer
-                // value, so concurrent adds are never lost.
-                ActionComplete ActionCompleteEvent_current = this.actionCompleteHandler;
-                ActionComplete ActionCompleteEvent_previous;
-                do
-                {
-                    ActionCompleteEvent_previous = ActionCompleteEvent_current;
-                    ActionComplete ActionCompleteEvent_combined = (ActionComplete)System.Delegate.Combine(ActionCompleteEvent_previous, value);
-                    ActionCompleteEvent_current = System.Threading.Interlocked.CompareExchange(ref this.actionCompleteHandler, ActionCompleteEvent_combined, ActionCompleteEvent_previous);
-
-                } while (ActionCompleteEvent_current != ActionCompleteEvent_previous);
-            }
-            remove
-            {
-                // Same compare-and-swap loop as add, with Delegate.Remove; it retries until no
-                // other thread changed the field in between.
-                ActionComplete ActionCompleteEvent_current = this.actionCompleteHandler;
-                ActionComplete ActionCompleteEvent_previous;
-                do
-                {
-                    ActionCompleteEvent_previous = ActionCompleteEvent_current;
-                    ActionComplete ActionCompleteEvent_removed = (ActionComplete)System.Delegate.Remove(ActionCompleteEvent_previous, value);
-                    ActionCompleteEvent_current = System.Threading.Interlocked.CompareExchange(ref this.actionCompleteHandler, ActionCompleteEvent_removed, ActionCompleteEvent_previous);
-
-                } while (ActionCompleteEvent_current != ActionCompleteEvent_previous);
-            }
-        }
-
-        private ActionProgress actionProgressHandler;
-        public override event ActionProgress ActionProgressEvent
-        {
-            add
-            {
-                ActionProgress ActionProgressEvent_current = this.actionProgressHandler;
-                ActionProgress ActionProgressEvent_previous;
-                do
-                {
-                    ActionProgressEvent_previous = ActionProgressEvent_current;
-                    ActionProgress ActionProgressEvent_combined = (ActionProgress)System.Delegate.Combine(ActionProgressEvent_previous, value);
-                    ActionProgressEvent_current = System.Threading.Interlocked.CompareExchange(ref this.actionProgressHandler, ActionProgressEvent_combined, ActionProgressEvent_previous);
-
-                } while (ActionProgressEvent_current != ActionProgressEvent_previous);
-            }
-            remove
-            {
-                ActionProgress ActionProgressEvent_current = this.actionProgressHandler;
-                ActionProgress ActionProgressEvent_previous;
-                do
-                {
-                    ActionProgressEvent_previous = ActionProgressEvent_current;
-                    ActionProgress ActionProgressEvent_removed = (ActionProgress)System.Delegate.Remove(ActionProgressEvent_previous, value);
-                    ActionProgressEvent_current = System.Threading.Interlocked.CompareExchange(ref this.actionProgressHandler, ActionProgressEvent_removed, ActionProgressEvent_previous);
-
-                } while (ActionProgressEvent_current != ActionProgressEvent_previous);
-            }
-        }
-
-        private ErrorOcurred errorOccurredHandler;
-        public override event ErrorOcurred ErrorOccuredEvent
-        {
-            add
-            {
-                ErrorOcurred ErrorOccuredEvent_current = this.errorOccurredHandler;
-                ErrorOcurred ErrorOccuredEvent_previous;
-                do
-                {
-                    ErrorOccuredEvent_previous = ErrorOccuredEvent_current;
-                    ErrorOcurred ErrorOccuredEvent_combined = (ErrorOcurred)System.Delegate.Combine(ErrorOccuredEvent_previous, value);
-                    ErrorOccuredEvent_current = System.Threading.Interlocked.CompareExchange(ref this.errorOccurredHandler, ErrorOccuredEvent_combined, ErrorOccuredEvent_previous);
-
-                } while (ErrorOccuredEvent_current != ErrorOccuredEvent_previous);
-            }
-            remove
-            {
-                ErrorOcurred ErrorOccuredEvent_current = this.errorOccurredHandler;
-                ErrorOcurred ErrorOccuredEvent_previous;
-                do
-                {
-                    ErrorOccuredEvent_previous = ErrorOccuredEvent_current;
-                    ErrorOcurred ErrorOccuredEvent_removed = (ErrorOcurred)System.Delegate.Remove(ErrorOccuredEvent_previous, value);
-                    ErrorOccuredEvent_current = System.Threading.Interlocked.CompareExchange(ref this.errorOccurredHandler, ErrorOccuredEvent_removed, ErrorOccuredEvent_previous);
-
-                } while (ErrorOccuredEvent_current != ErrorOccuredEvent_previous);
-            }
-        }
-
-        private ReportTimeLeft reportTimeLeftHandler;
-        public override event ReportTimeLeft ReportTimeLeftEvent
-        {
-            add
-            {
-                ReportTimeLeft ReportTimeLeftEvent_current = this.reportTimeLeftHandler;
-                ReportTimeLeft ReportTimeLeftEvent_previous;
-                do
-                {
-                    ReportTimeLeftEvent_previous = ReportTimeLeftEvent_current;
-                    ReportTimeLeft ReportTimeLeftEvent_combined = (ReportTimeLeft)System.Delegate.Combine(ReportTimeLeftEvent_previous, value);
-                    ReportTimeLeftEvent_current = System.Threading.Interlocked.CompareExchange(ref this.reportTimeLeftHandler, ReportTimeLeftEvent_combined, ReportTimeLeftEvent_previous);
-
-                } while (ReportTimeLeftEvent_current != ReportTimeLeftEvent_previous);
-            }
-            remove
-            {
-                ReportTimeLeft ReportTimeLeftEvent_current = this.reportTimeLeftHandler;
-                ReportTimeLeft ReportTimeLeftEvent_previous;
-                do
-                {
-                    ReportTimeLeftEvent_previous = ReportTimeLeftEvent_current;
-                    ReportTimeLeft ReportTimeLeftEvent_removed = (ReportTimeLeft)System.Delegate.Remove(ReportTimeLeftEvent_previous, value);
-
-                    ReportTimeLeftEvent_current = System.Threading.Interlocked.CompareExchange(ref this.reportTimeLeftHandler, ReportTimeLeftEvent_removed, ReportTimeLeftEvent_previous);
-
-                } while (ReportTimeLeftEvent_current != ReportTimeLeftEvent_previous);
-            }
-        }
+        public override event ActionComplete ActionCompleteEvent;
+        public override event ActionProgress ActionProgressEvent;
+        public override event ErrorOcurred ErrorOccuredEvent;
+        public override event ReportTimeLeft ReportTimeLeftEvent;
         
         bool bAortedByUser;
 
@@ -377,7 +260,7 @@ namespace FTPManager.FTPHandler
                     return;
                 // Handlers are invoked without a null check, so ActionProgressEvent,
                 // ActionCompleteEvent and ErrorOccuredEvent must be subscribed before DoAction.
-                actionProgressHandler(FilePath, DicFilesTobeUploaded[FilePath], 0, nTotalProgress, "0","0");
+                ActionProgressEvent(FilePath, DicFilesTobeUploaded[FilePath], 0, nTotalProgress, "0","0");
                 bRetryAction = false;
                 while (!bRetryAction)
                 {
@@ -419,7 +302,7 @@ namespace FTPManager.FTPHandler
                         string sEnsurrDirPath = string.Empty;
 
                         // Ensure Dir
-                        actionProgressHandler(FilePath, DicFilesTobeUploaded[FilePath], 0, nTotalProgress, "0", "0");
+                        ActionProgressEvent(FilePath, DicFilesTobeUploaded[FilePath], 0, nTotalProgress, "0", "0");
                         if (DicFilesTobeUploadedTypes[FilePath] == BackupItemType.File)
                         {
                             try
@@ -462,7 +345,7 @@ namespace FTPManager.FTPHandler
                         {
                             // Directory entries are not transferred here; they are reported as
                             // done straight away.
-                            actionCompleteHandler(FilePath, 0, 0, 0, "Success");
+                            ActionCompleteEvent(FilePath, 0, 0, 0, "Success");
                         }
                         // A resume applies only to the file that failed. The next file starts from
                         // byte 0.
@@ -474,10 +357,10 @@ namespace FTPManager.FTPHandler
                         Program.ologger.LogToFile("FTPUpload --- DoWork IO Exeption Ex Message :::  " + IOEx.Message, LogActionStatus.Failure, LogActionType.Information);
                         bReConnect = true;
                         oFTPClient.Dispose();
-                        int Response = errorOccurredHandler(1, IOEx.Message, FilePath);
+                        int Response = ErrorOccuredEvent(1, IOEx.Message, FilePath);
                         if (Response == (int)1)///ignore: the file is reported skipped
                         {
-                            actionCompleteHandler(FilePath, 0, 0, -99, IOEx.Message);
+                            ActionCompleteEvent(FilePath, 0, 0, -99, IOEx.Message);
                             bRetryAction = true;
                         }
                         else if (Response == (int)2)///cancel
@@ -503,10 +386,10 @@ namespace FTPManager.FTPHandler
                         Program.ologger.LogToFile("FTPUpload --- DoWork WebException Ex Message :::  " + WebEx.Message, LogActionStatus.Failure, LogActionType.Information);
                         bReConnect = true;
                         oFTPClient.Dispose();
-                        int Response = errorOccurredHandler(1, WebEx.Message, FilePath);
+                        int Response = ErrorOccuredEvent(1, WebEx.Message, FilePath);
                         if (Response == (int)1)///ignore: the file is reported skipped
                         {
-                            actionCompleteHandler(FilePath, 0, 0, -99, WebEx.Message);
+                            ActionCompleteEvent(FilePath, 0, 0, -99, WebEx.Message);
                             bRetryAction = true;
                         }
                         else if (Response == (int)2)///cancel
@@ -529,10 +412,10 @@ namespace FTPManager.FTPHandler
                         Program.ologger.LogToFile("FTPUpload --- DoWork SocketException Ex Message :::  " + SocketEx.Message, LogActionStatus.Failure, LogActionType.Information);
                         bReConnect = true;
                         oFTPClient.Dispose();
-                        int Response = errorOccurredHandler(1, SocketEx.Message, FilePath);
+                        int Response = ErrorOccuredEvent(1, SocketEx.Message, FilePath);
                         if (Response == (int)1)///ignore: the file is reported skipped
                         {
-                            actionCompleteHandler(FilePath, 0, 0, -99, SocketEx.Message);
+                            ActionCompleteEvent(FilePath, 0, 0, -99, SocketEx.Message);
                             bRetryAction = true;
                         }
                         else if (Response == (int)2)///cancel
@@ -555,10 +438,10 @@ namespace FTPManager.FTPHandler
                         Program.ologger.LogToFile("FTPUpload --- DoWork FTPException Ex Message :::  " + FTPEx.Message, LogActionStatus.Failure, LogActionType.Information);
                         bReConnect = true;
                         oFTPClient.Dispose();
-                        int Response = errorOccurredHandler(1, FTPEx.Message, FilePath);
+                        int Response = ErrorOccuredEvent(1, FTPEx.Message, FilePath);
                         if (Response == (int)1)///ignore: the file is reported skipped
                         {
-                            actionCompleteHandler(FilePath, 0, 0, -99, FTPEx.Message);
+                            ActionCompleteEvent(FilePath, 0, 0, -99, FTPEx.Message);
                             bRetryAction = true;
                         }
                         else if (Response == (int)2)///cancel
@@ -580,7 +463,7 @@ namespace FTPManager.FTPHandler
                         Program.ologger.LogToFile("FTPUpload --- DoWork General Exception Ex Message :::  " + Ex.Message, LogActionStatus.Failure, LogActionType.Information);
                         // Any other exception fails only this file with code -99, and the loop
                         // moves on to the next file.
-                        actionCompleteHandler(FilePath, 0, 0, -99, Ex.Message);
+                        ActionCompleteEvent(FilePath, 0, 0, -99, Ex.Message);
                         break;
                     }
 
@@ -595,13 +478,13 @@ namespace FTPManager.FTPHandler
             if (bAortedByUser)
             {
                 Program.ologger.LogToFile("S3Upload--- DoWork backgroundBurnWorker_RunWorkerCompleted", LogActionStatus.Failure, LogActionType.Information);
-                errorOccurredHandler(2, "Aborted Operation (User Cancelation)", "");
+                ErrorOccuredEvent(2, "Aborted Operation (User Cancelation)", "");
             }
 
             if (e.Error != null)
             {
                 Program.ologger.LogToFile("FTPUpload --- DoWork backgroundBurnWorker_RunWorkerCompleted", LogActionStatus.Failure, LogActionType.Information);
-                errorOccurredHandler(2, "Aborted Operation (User Cancelation)", e.Error.Message);
+                ErrorOccuredEvent(2, "Aborted Operation (User Cancelation)", e.Error.Message);
             }
 
         }
@@ -610,7 +493,7 @@ namespace FTPManager.FTPHandler
         {
             // UserState is always the ProgressInfo built in TransferCallback.
             ProgressInfo oProgressInfo = (ProgressInfo)e.UserState;
-            actionProgressHandler(oProgressInfo.sLocalFileName, oProgressInfo.sRemoteFileName, oProgressInfo.nFilePercentage, e.ProgressPercentage, oProgressInfo.sElapsedTime,oProgressInfo.sTransferRate);
+            ActionProgressEvent(oProgressInfo.sLocalFileName, oProgressInfo.sRemoteFileName, oProgressInfo.nFilePercentage, e.ProgressPercentage, oProgressInfo.sElapsedTime,oProgressInfo.sTransferRate);
         }
 
         /// <summary>
@@ -630,7 +513,7 @@ namespace FTPManager.FTPHandler
                         // counted from zero.
                         lLastTranferred = 0;
                         watch.Stop();
-                        actionCompleteHandler(localObjectName, fileTransmittedBytes, fileTransferSize, 0, "Success");
+                        ActionCompleteEvent(localObjectName, fileTransmittedBytes, fileTransferSize, 0, "Success");
                         break;
                     }
                 case FTPS.Client.ETransferActions.Downloading:
