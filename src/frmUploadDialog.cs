@@ -287,8 +287,7 @@ namespace FTPManager
         {
             for (int i = 0; i < args.Length; i++)
             {
-                string sSwitch = (string)args[i];
-                switch (sSwitch)
+                switch (args[i])
                 {
                     case "-u":
                         this.sUserName = args[++i];
@@ -388,7 +387,7 @@ namespace FTPManager
                 if (sTransferRate != "0")
                 {
                     lblEstimatedTimeStatus.Text = sElapse;
-                    lblTransferRateStatus.Text = sTransferRate.ToString();
+                    lblTransferRateStatus.Text = sTransferRate;
                 }
                 // 0% switches the bar to marquee until the first nonzero value arrives.
                 if (nPercentage == 0)
@@ -468,11 +467,8 @@ namespace FTPManager
 
                 Program.ologger.LogToFile("FTPUpload --- vGenerateOutputXMLFile Operation Result  ::: " + nResultCode.ToString(), LogActionStatus.Error, LogActionType.All);
 
-                XmlElement skipped = null;
-
-                skipped = xmlDoc.CreateElement("skipped");
-                XmlElement count = null;
-                count = xmlDoc.CreateElement("count");
+                XmlElement skipped = xmlDoc.CreateElement("skipped");
+                XmlElement count = xmlDoc.CreateElement("count");
                 // A null dictionary is written as count 0 with no file elements.
                 count.InnerText = DicSkippedFiles == null ? "0" : DicSkippedFiles.Count.ToString();
                 skipped.AppendChild(count);

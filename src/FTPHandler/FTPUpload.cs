@@ -56,7 +56,7 @@ namespace FTPManager.FTPHandler
 
         public override bool bConnect(string sUserName, string sPaassWord, out string sErrorMessage, out bool bIsConnectionError)
         {
-            System.Net.NetworkCredential userCreds = new System.Net.NetworkCredential(sUserName, sPaassWord);
+            NetworkCredential userCreds = new NetworkCredential(sUserName, sPaassWord);
             FTPS.Client.ESSLSupportMode sslMode = FTPS.Client.ESSLSupportMode.Default;
             // 1 is clear text, 2 implicit TLS and 3 explicit TLS. Any other value leaves the
             // library default.
@@ -129,11 +129,11 @@ namespace FTPManager.FTPHandler
                 
                 // A missing server, port, dir, passive, preconfig or connectiontimeout element
                 // throws, and nParseSetings returns -99.
-                this.sHostName = doc.GetElementsByTagName("server").Item(0).InnerText.ToString();
+                this.sHostName = doc.GetElementsByTagName("server").Item(0).InnerText;
 
                 XmlNode oProtoType = doc.GetElementsByTagName("protocoltype").Item(0);
                 if (oProtoType != null)
-                    nProtocolType = Convert.ToInt32(oProtoType.InnerText.ToString());
+                    nProtocolType = Convert.ToInt32(oProtoType.InnerText);
                 else
                     nProtocolType = 1;
 
@@ -142,13 +142,13 @@ namespace FTPManager.FTPHandler
                 nPortNo = Convert.ToInt32(doc.GetElementsByTagName("port").Item(0).InnerText);
                 Program.ologger.LogToFile("FTPUpload --- nParseSetings nPortNo ::: " + nPortNo, LogActionStatus.Failure, LogActionType.Completed);
 
-                sInitialDir = doc.GetElementsByTagName("dir").Item(0).InnerText.ToString();
+                sInitialDir = doc.GetElementsByTagName("dir").Item(0).InnerText;
                 Program.ologger.LogToFile("FTPUpload --- nParseSetings sInitialDir ::: " + sInitialDir, LogActionStatus.Failure, LogActionType.Completed);
 
-                bPassive = doc.GetElementsByTagName("passive")[0].InnerText.ToLower() == "true" ? true : false;
+                bPassive = doc.GetElementsByTagName("passive")[0].InnerText.ToLower() == "true";
                 Program.ologger.LogToFile("FTPUpload --- nParseSetings bPassive ::: " + bPassive, LogActionStatus.Failure, LogActionType.Completed);
 
-                bPreConfig = doc.GetElementsByTagName("preconfig")[0].InnerText.ToLower() == "true" ? true : false;
+                bPreConfig = doc.GetElementsByTagName("preconfig")[0].InnerText.ToLower() == "true";
                 Program.ologger.LogToFile("FTPUpload --- nParseSetings bPreConfig ::: " + bPreConfig, LogActionStatus.Failure, LogActionType.Completed);
 
                 string sConnectionTimeOut = doc.GetElementsByTagName("connectiontimeout").Item(0).InnerText;
@@ -282,7 +282,7 @@ namespace FTPManager.FTPHandler
                             else if (nProtocolType == 3)
                                 sslMode = FTPS.Client.ESSLSupportMode.AuthExplicit;
 
-                            oFTPClient.Connect(sHostName, new System.Net.NetworkCredential(_sUserName, _sPassWrod), sslMode,null, nPortNo);
+                            oFTPClient.Connect(sHostName, new NetworkCredential(_sUserName, _sPassWrod), sslMode, null, nPortNo);
                             bReConnect = false;
                         }
 
@@ -358,12 +358,12 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = ErrorOccuredEvent(1, IOEx.Message, FilePath);
-                        if (Response == (int)1)///ignore: the file is reported skipped
+                        if (Response == 1) // ignore: the file is reported skipped
                         {
                             ActionCompleteEvent(FilePath, 0, 0, -99, IOEx.Message);
                             bRetryAction = true;
                         }
-                        else if (Response == (int)2)///cancel
+                        else if (Response == 2) // cancel
                         {
                             // Cancel stops the worker here. bAortedByUser makes RunWorkerCompleted
                             // report the abort.
@@ -371,7 +371,7 @@ namespace FTPManager.FTPHandler
                             bAortedByUser = true;
                             return;
                         }
-                        else if (Response == (int)3)///resume
+                        else if (Response == 3) // resume
                         {
 
                             // Response 3 loops back to the same file: it reconnects and calls
@@ -387,18 +387,18 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = ErrorOccuredEvent(1, WebEx.Message, FilePath);
-                        if (Response == (int)1)///ignore: the file is reported skipped
+                        if (Response == 1) // ignore: the file is reported skipped
                         {
                             ActionCompleteEvent(FilePath, 0, 0, -99, WebEx.Message);
                             bRetryAction = true;
                         }
-                        else if (Response == (int)2)///cancel
+                        else if (Response == 2) // cancel
                         {
                             UploadbackgroundWorker.CancelAsync();
                             bAortedByUser = true;
                             return;
                         }
-                        else if (Response == (int)3)///resume
+                        else if (Response == 3) // resume
                         {
                             bIsResume = true;
                             Thread.Sleep(2000);
@@ -413,18 +413,18 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = ErrorOccuredEvent(1, SocketEx.Message, FilePath);
-                        if (Response == (int)1)///ignore: the file is reported skipped
+                        if (Response == 1) // ignore: the file is reported skipped
                         {
                             ActionCompleteEvent(FilePath, 0, 0, -99, SocketEx.Message);
                             bRetryAction = true;
                         }
-                        else if (Response == (int)2)///cancel
+                        else if (Response == 2) // cancel
                         {
                             UploadbackgroundWorker.CancelAsync();
                             bAortedByUser = true;
                             return;
                         }
-                        else if (Response == (int)3)///resume
+                        else if (Response == 3) // resume
                         {
                             bIsResume = true;
                             Thread.Sleep(2000);
@@ -439,18 +439,18 @@ namespace FTPManager.FTPHandler
                         bReConnect = true;
                         oFTPClient.Dispose();
                         int Response = ErrorOccuredEvent(1, FTPEx.Message, FilePath);
-                        if (Response == (int)1)///ignore: the file is reported skipped
+                        if (Response == 1) // ignore: the file is reported skipped
                         {
                             ActionCompleteEvent(FilePath, 0, 0, -99, FTPEx.Message);
                             bRetryAction = true;
                         }
-                        else if (Response == (int)2)///cancel
+                        else if (Response == 2) // cancel
                         {
                             UploadbackgroundWorker.CancelAsync();
                             bAortedByUser = true;
                             return;
                         }
-                        else if (Response == (int)3)///resume
+                        else if (Response == 3) // resume
                         {
                             bIsResume = true;
                             Thread.Sleep(2000);
@@ -602,12 +602,12 @@ namespace FTPManager.FTPHandler
             }
             // This runs inside the transfer callback on the upload thread, so sleeping here slows
             // the transfer itself.
-            System.Threading.Thread.Sleep(_uploadSleepTime);
+            Thread.Sleep(_uploadSleepTime);
         }
 
         public string FormatTimeSpan(TimeSpan ts)
         {
-            return String.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, (ts.Seconds / 1d));
+            return String.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
         }
 
         private string sConvertSpeedForDisplay(double lSpeed)
@@ -619,18 +619,16 @@ namespace FTPManager.FTPHandler
             // NaN reaches the empty return. For example, 512000 shows "500.00 KB/s".
             if (lSpeed <= lKB || (lSpeed <= lMB && lKB < lSpeed))
             {
-                double nKB = Convert.ToDouble(lSpeed / lKB);
-                return nKB.ToString("#0.00") + " KB/s";
+                return (lSpeed / lKB).ToString("#0.00") + " KB/s";
 
             }
             else if (lSpeed <= lGB && lMB < lSpeed)
             {
-                double nMB = Convert.ToDouble(lSpeed / lMB);
-                return nMB.ToString("#0.00") + " MB/s";
+                return (lSpeed / lMB).ToString("#0.00") + " MB/s";
             }
             else if (lSpeed > lGB)
             {
-                return Convert.ToDouble(lSpeed / lGB).ToString("#0.00") + " GB/s";
+                return (lSpeed / lGB).ToString("#0.00") + " GB/s";
             }
 
             return string.Empty;

@@ -23,7 +23,6 @@ namespace FTPManager.FTPHandler
 
 
 
-        // AmazonManager
         AmazonManager oAmazonManager;
 
         Dictionary<string, string> DicFilesTobeUploaded = new Dictionary<string, string>();
@@ -31,7 +30,6 @@ namespace FTPManager.FTPHandler
 
         private bool bAortedByUser;
 
-        // AmazonUploader
         AmazonUploader oFileUploader;
 
         string sInitialDir;
@@ -143,7 +141,7 @@ namespace FTPManager.FTPHandler
                 this.sBucketName = xmlSetting.GetElementsByTagName("BucketName").Count == 0 ? string.Empty : xmlSetting.GetElementsByTagName("BucketName").Item(0).InnerText;
                 Program.ologger.LogToFile("S3Upload --- nParseSetings sBucketName ::: " + sBucketName, GenieLog.LogActionStatus.Success, GenieLog.LogActionType.File);
                 
-                this.sInitialDir =  xmlSetting.GetElementsByTagName("InitialDirectory").Count == 0 ? string.Empty : xmlSetting.GetElementsByTagName("InitialDirectory").Item(0).InnerText.ToString();
+                this.sInitialDir =  xmlSetting.GetElementsByTagName("InitialDirectory").Count == 0 ? string.Empty : xmlSetting.GetElementsByTagName("InitialDirectory").Item(0).InnerText;
                 // Backslashes become "/" and trailing slashes are removed, so joining with "/"
                 // gives one separator. Example: "backup\daily\" becomes "backup/daily".
                 this.sInitialDir = sNormalizeRemotePath(this.sInitialDir).TrimEnd(new char[] { '/' });
@@ -298,7 +296,7 @@ namespace FTPManager.FTPHandler
                         bRetryed = false;
                         break;
                     }
-                    catch (System.IO.IOException ex)
+                    catch (IOException ex)
                     {
                         Program.ologger.LogToFile("S3Upload--- DoWork IO Exeption Ex Message :::  " + ex.Message, LogActionStatus.Success, LogActionType.Console);
                         int nStatus = this.ErrorOccuredEvent(1, ex.Message, sFilePath);
@@ -523,7 +521,7 @@ namespace FTPManager.FTPHandler
         public string FormatTimeSpan(TimeSpan ts)
         {
             // Two-digit hours, minutes and seconds.
-            return string.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds / 1.0);
+            return string.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
         }
 
         /// <summary>
@@ -539,20 +537,16 @@ namespace FTPManager.FTPHandler
 
             if (lSpeed <= kb || (lSpeed <= mb && kb < lSpeed))
             {
-                double nSpeed;
-                nSpeed = Convert.ToDouble(lSpeed / kb);
-                return nSpeed.ToString("#0.00") + " KB/s";
+                return (lSpeed / kb).ToString("#0.00") + " KB/s";
             }
             else if (lSpeed <= gb && mb < lSpeed)
             {
-                double nSpeed;
-                nSpeed = Convert.ToDouble(lSpeed / mb);
-                return nSpeed.ToString("#0.00") + " MB/s";
+                return (lSpeed / mb).ToString("#0.00") + " MB/s";
 
             }
             else if (lSpeed > gb)
             {
-                return Convert.ToDouble(lSpeed / gb).ToString("#0.00") + " GB/s";
+                return (lSpeed / gb).ToString("#0.00") + " GB/s";
             }
             return string.Empty;
         }
@@ -573,7 +567,6 @@ namespace FTPManager.FTPHandler
                 UploadbackgroundWorker.CancelAsync();
             if (oFileUploader != null)
                 oFileUploader.Cancel();
-            return;
         }
         /// <summary>
         /// Pause and resume are not available for S3 uploads; both throw.
