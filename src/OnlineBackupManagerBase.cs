@@ -9,7 +9,7 @@ namespace FTPManager
         /// size; nErrorCode and sErrorMessage carry failure details.
         /// </summary>
         public delegate void ActionComplete(string sCompletedFileName, ulong fileTransmittedBytes, ulong? fileTransferSize, int nErrorCode, string sErrorMessage);
-        public delegate void ActionProgress(string localObjectName, string remoteObjectName, int nFilePercentage, int nTotalPercentage, string sElapsedTime, string sTransferRate);
+        public delegate void ActionProgress(string localObjectName, string remoteObjectName, int nFilePercentage, int nTotalPercentage, string sTimeLeft, string sTransferRate);
         public delegate int ErrorOcurred(int nErrorCode, string sErrorMEssage, string sUploadedFileName);
         public delegate void ReportTimeLeft(string TimeLeft);
 

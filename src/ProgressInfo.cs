@@ -31,9 +31,9 @@ namespace FTPManager
         public string sTransferRate = "0";
 
         /// <summary>
-        /// Defines the sElapsedTime
+        /// Defines the sTimeLeft
         /// </summary>
-        public string sElapsedTime = "0";
+        public string sTimeLeft = "0";
 
         /// <summary>
         /// Defines the sProgressMessage

@@ -94,11 +94,11 @@ namespace FTPManager
             oUploadS3.ActionProgressEvent += new OnlineBackupManagerBase.ActionProgress(oUploadFTP_ActionProgressEvent);
             oUploadS3.ErrorOccuredEvent += new OnlineBackupManagerBase.ErrorOcurred(oUploadFTP_ErrorOccuredEvent);
             string sConnectionErrroMessage = String.Empty;
-            string sUploadFailedErrorMessage = String.Empty;
+            string sHostName = String.Empty;
 
             // A count of -99 is treated as a settings failure. Result 2 is written and the dialog
             // closes before any connection is tried.
-            nTotalNumberOfFiles = oUploadS3.nParseSetings(sSettingsFilePath, sUserName, sPWD, out sUploadFailedErrorMessage);
+            nTotalNumberOfFiles = oUploadS3.nParseSetings(sSettingsFilePath, sUserName, sPWD, out sHostName);
 
             if (nTotalNumberOfFiles == -99)
             {
@@ -116,13 +116,13 @@ namespace FTPManager
 
             while (true)
             {
-                bool IsConnectionTimedOut = false;
+                bool bIsConnectionError = false;
 
-                if (!oUploadS3.bConnect(sUserName, sPWD, out sConnectionErrroMessage, out IsConnectionTimedOut))
+                if (!oUploadS3.bConnect(sUserName, sPWD, out sConnectionErrroMessage, out bIsConnectionError))
                 {
-                    // A failure that is not a timeout is final: the user sees a message box,
+                    // A failure that is not a connection error is final: the user sees a message box,
                     // result 3 is written and there is no retry.
-                    if (!IsConnectionTimedOut)
+                    if (!bIsConnectionError)
                     {
                         this.bShowSkipFileButton = true;
                         this.Invoke(new MethodInvoker(() =>
@@ -140,7 +140,7 @@ namespace FTPManager
                        }));
                         return;
                     }
-                    else//connection timed out
+                    else//connection error
                     {
                         // bShowSkipFileButton is passed to UploadError by the error handler. It is
                         // false while the connection is retried and is set back to true once the
@@ -200,9 +200,9 @@ namespace FTPManager
             oUploadFTP.ActionProgressEvent += new OnlineBackupManagerBase.ActionProgress(oUploadFTP_ActionProgressEvent);
             oUploadFTP.ErrorOccuredEvent += new OnlineBackupManagerBase.ErrorOcurred(oUploadFTP_ErrorOccuredEvent);
             string sConnectionErrroMessage = String.Empty;
-            string sUploadFailedErrorMessage = String.Empty;
+            string sHostName = String.Empty;
 
-            nTotalNumberOfFiles = oUploadFTP.nParseSetings(sSettingsFilePath, sUserName, sPWD, out sUploadFailedErrorMessage);
+            nTotalNumberOfFiles = oUploadFTP.nParseSetings(sSettingsFilePath, sUserName, sPWD, out sHostName);
 
             if (nTotalNumberOfFiles == -99)
             {
@@ -218,11 +218,11 @@ namespace FTPManager
 
             while (true)
             {
-                bool IsConnectionTimedOut = false;
+                bool bIsConnectionError = false;
 
-                if (!oUploadFTP.bConnect(sUserName, sPWD, out sConnectionErrroMessage, out IsConnectionTimedOut))
+                if (!oUploadFTP.bConnect(sUserName, sPWD, out sConnectionErrroMessage, out bIsConnectionError))
                 {
-                    if (!IsConnectionTimedOut)
+                    if (!bIsConnectionError)
                     {
                         this.bShowSkipFileButton = true;
                         this.Invoke(new MethodInvoker(() =>
@@ -240,7 +240,7 @@ namespace FTPManager
                         }));
                         return;
                     }
-                    else//connection timed out
+                    else//connection error
                     {
                         this.bShowSkipFileButton = false;
 
@@ -369,7 +369,7 @@ namespace FTPManager
             return 0;
         }
 
-        void oUploadFTP_ActionProgressEvent(string localObjectName, string remoteObjectName, int nPercentage, int nTotalPecentage, string sElapse, string sTransferRate)
+        void oUploadFTP_ActionProgressEvent(string localObjectName, string remoteObjectName, int nPercentage, int nTotalPecentage, string sTimeLeft, string sTransferRate)
         {
             // Updates arriving within 500 ms of the last shown one are dropped, not queued. The
             // bars can therefore stay on an earlier value than the last one reported.
@@ -386,7 +386,7 @@ namespace FTPManager
                 // A rate of "0" leaves the previous elapsed and rate text in place.
                 if (sTransferRate != "0")
                 {
-                    lblEstimatedTimeStatus.Text = sElapse;
+                    lblEstimatedTimeStatus.Text = sTimeLeft;
                     lblTransferRateStatus.Text = sTransferRate;
                 }
                 // 0% switches the bar to marquee until the first nonzero value arrives.

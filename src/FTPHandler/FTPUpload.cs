@@ -493,7 +493,7 @@ namespace FTPManager.FTPHandler
         {
             // UserState is always the ProgressInfo built in TransferCallback.
             ProgressInfo oProgressInfo = (ProgressInfo)e.UserState;
-            ActionProgressEvent(oProgressInfo.sLocalFileName, oProgressInfo.sRemoteFileName, oProgressInfo.nFilePercentage, e.ProgressPercentage, oProgressInfo.sElapsedTime,oProgressInfo.sTransferRate);
+            ActionProgressEvent(oProgressInfo.sLocalFileName, oProgressInfo.sRemoteFileName, oProgressInfo.nFilePercentage, e.ProgressPercentage, oProgressInfo.sTimeLeft,oProgressInfo.sTransferRate);
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace FTPManager.FTPHandler
                             // restarts at byte 0.
                             nspd = (fileTransmittedBytes / 1.024) / watch.ElapsedMilliseconds;
                         }
-                        // When no speed is known yet, sElapsedTime and sTransferRate keep the "0"
+                        // When no speed is known yet, sTimeLeft and sTransferRate keep the "0"
                         // defaults from ProgressInfo, and no throttling happens.
                         if (nspd != 0)
                         {
@@ -561,7 +561,7 @@ namespace FTPManager.FTPHandler
                             // file's speed in bytes per second. For example, 10,485,760 bytes left
                             // at 512,000 B/s is about 20.5 s, shown as "00:00:20".
                             TimeSpan t = TimeSpan.FromSeconds(((double)lTotalSizes - (double)lTotalTransmitted) / (nspd * 1024));
-                            oProgressInfo.sElapsedTime = FormatTimeSpan(t);
+                            oProgressInfo.sTimeLeft = FormatTimeSpan(t);
                             oProgressInfo.sTransferRate = sConvertSpeedForDisplay(nspd * 1024);
 
                             if(nThrootleSpeed != 0)

@@ -448,7 +448,7 @@ namespace FTPManager.FTPHandler
                 // Remaining bytes of the whole job divided by the current file's rate. Example:
                 // 10485760 bytes left at 1024 KB/s gives 10 s, shown as "00:00:10".
                 TimeSpan timeLeft = TimeSpan.FromSeconds(leftBytes / (speed * 1024));
-                progressInfo.sElapsedTime = FormatTimeSpan(timeLeft);
+                progressInfo.sTimeLeft = FormatTimeSpan(timeLeft);
                 progressInfo.sTransferRate = sConvertSpeedForDisplay(speed * 1024);
 
                 if (nThrootleSpeed != 0)
@@ -481,7 +481,7 @@ namespace FTPManager.FTPHandler
         private void backgroundBurnWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
              ProgressInfo progInfo = (ProgressInfo)e.UserState;
-             this.ActionProgressEvent(progInfo.sLocalFileName, progInfo.sRemoteFileName, progInfo.nFilePercentage, e.ProgressPercentage, progInfo.sElapsedTime, progInfo.sTransferRate);
+             this.ActionProgressEvent(progInfo.sLocalFileName, progInfo.sRemoteFileName, progInfo.nFilePercentage, e.ProgressPercentage, progInfo.sTimeLeft, progInfo.sTransferRate);
             
         }
 
